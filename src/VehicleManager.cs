@@ -271,6 +271,7 @@ public class VehicleManager : MonoBehaviour
 
     public void RepositionCar()
     {
+        StartCoroutine(RespawnDelay());
     }
 
     public void CloseGarage(Transform ExitPoint)
