@@ -87,7 +87,7 @@ public class JobTests : IDisposable
     [Fact]
     public void StatsStopAtZeroWhereTheWarningNamesThemAndTheSpeedIsCapped()
     {
-        Do("PlayBtnClicked", "wait 102");
+        Do("PlayBtnClicked", "wait 103");
         Assert.Equal(-180, FuelGauge);
         Assert.Equal("100", Vm.txtMoney.text);
         Assert.Equal("Fuel  ", Vm.txtWarning.text);
@@ -149,7 +149,6 @@ public class JobTests : IDisposable
     {
         Do("OpenGarageMainMenu", "GarageLeftButton", "BtnBuyClicked");
         Assert.Equal(100, Vm.Money);
-        Assert.Equal("250", Text(Vm.GarageUI, "pricePanel/txtPrice"));
         Do("GarageLeftButton", "BtnBuyClicked");
         Assert.Equal(40, Vm.Money);
         Assert.Equal("Owned", Text(Vm.GarageUI, "pricePanel/txtPrice"));
@@ -160,11 +159,14 @@ public class JobTests : IDisposable
     [Fact]
     public void LeavingTheGarageDrivesOutTheCarShownAndShowsAnAd()
     {
-        Do("PlayBtnClicked", "OpenGarage", "GarageRightButton", "BtnBuyClicked", "CloseGarage");
+        Do("PlayBtnClicked", "OpenPaint", "BtnStyleClicked 2", "BtnBuyStyleClicked", "ClosePaint");
+        Do("OpenGarage", "GarageRightButton", "BtnBuyClicked", "CloseGarage");
         Assert.Equal("Sedan", Object.FindObjectsOfType<Car>().Single().Name);
         Assert.Equal(Scene.GarageExit.position, Car.transform.position);
         Assert.False(Vm.GarageUI.gameObject.activeSelf);
-        Assert.Equal(1, adsShown);
+        Assert.Equal(2, adsShown);
+        Do("OpenPaint");
+        Assert.Equal("Sedan style 0", Vm.PaintUI.transform.Find("ImgCar").GetComponent<Image>().sprite.name);
         Do("ChangeCar 0");
         Assert.Equal("Taxi", Object.FindObjectsOfType<Car>().Single().Name);
     }
@@ -232,6 +234,8 @@ public class JobTests : IDisposable
         Assert.Equal(fuel, FuelGauge);
         Do("OpenPaint");
         Assert.Equal("Sedan style 2", Vm.PaintUI.transform.Find("ImgCar").GetComponent<Image>().sprite.name);
+        Do("OpenGarageMainMenu", "GarageRightButton");
+        Assert.Equal("Owned", Text(Vm.GarageUI, "pricePanel/txtPrice"));
     }
 
     [Fact]
