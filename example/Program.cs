@@ -95,7 +95,7 @@ public static class Program
             "texts: " + string.Join(" | ", Object.FindObjectsOfType<Text>().Select(t => $"{Name(t)} {t.text}")),
             "gauges: " + string.Join(" | ", Object.FindObjectsOfType<Slider>().Select(s => $"{Name(s)} {s.value:0.###}")
                 .Concat(new[] { vm.FuelPointer, vm.MaintenancePointer }.Select(p => $"{Name(p)} {p.transform.rotation.eulerAngles.z:0.#}"))
-                .Concat(vm.Arrow.gameObject.activeSelf ? new[] { $"{Name(vm.Arrow)} {vm.Arrow.transform.localEulerAngles.z:0.#}" } : new string[0])),
+                .Concat(vm.Arrow.gameObject.activeSelf ? new[] { $"{Name(vm.Arrow)} {vm.Arrow.transform.localEulerAngles.z:0.#}" } : Array.Empty<string>())),
             "buttons: " + string.Join(" | ", Object.FindObjectsOfType<Button>().Select(b => Name(b) + (b.interactable ? "" : " (off)"))));
     }
 }

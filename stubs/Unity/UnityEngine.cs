@@ -272,6 +272,6 @@ namespace UnityEngine
 
         internal static void Call(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                ?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args.Length == 0 ? null : args, null);
+                ?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
     }
 }
