@@ -182,11 +182,11 @@ public class VehicleManager : MonoBehaviour
         // is refilled.
         if (Maintinance <= 0 || Fuel <= 0 || Fitness <= 0 || Hunger <= 0)
         {
-            CurrentVehicle.GetComponent<CarController>().MaxSpeed = CurrentVehicle.GetComponent<Car>().TopSpeedEmpty;
+            CurrentVehicle.MaxSpeed = CurrentVehicle.GetComponent<Car>().TopSpeedEmpty;
         }
         else
         {
-            CurrentVehicle.GetComponent<CarController>().MaxSpeed = CurrentVehicle.GetComponent<Car>().TopSpeed;
+            CurrentVehicle.MaxSpeed = CurrentVehicle.GetComponent<Car>().TopSpeed;
         }
         UpdateMainGUI();
 
