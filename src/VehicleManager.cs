@@ -410,7 +410,7 @@ public class VehicleManager : MonoBehaviour
         ImgCar.sprite = CurrentVehicle.GetComponent<Car>().CarVariants[ActiveMaterialIndexUI];
 
         var txtPrice = PaintUI.transform.Find("PricePanel/txtPrice").GetComponent<Text>();
-        txtPrice.text = (CurrentVehicle.GetComponent<Car>().PaintPrice).ToString();
+        txtPrice.text = CurrentVehicle.GetComponent<Car>().PaintPrice.ToString();
 
         var txtMoney = PaintUI.transform.Find("txtMoney").GetComponent<Text>();
         txtMoney.text = Money.ToString();
@@ -561,7 +561,7 @@ public class VehicleManager : MonoBehaviour
         // Cost scales with the amount still left, not the amount missing: Maintinance 40 with
         // MaintenanceCost 50 gives 0.4 * 50 = 20, rounded to the nearest whole coin. Nothing is
         // charged or filled when Money is short.
-        float result = Maintinance * 1 / 100;
+        float result = Maintinance / 100;
         int cost = Mathf.RoundToInt(result * CurrentVehicle.GetComponent<Car>().MaintenanceCost);
         if (Money >= cost)
         {
@@ -575,7 +575,7 @@ public class VehicleManager : MonoBehaviour
     {
         // Same rule as MaintenanceFill: Fitness 25 with FitnessCost 80 costs round(0.25 * 80) =
         // 20.
-        float result = Fitness * 1 / 100;
+        float result = Fitness / 100;
         int cost = Mathf.RoundToInt(result * CurrentVehicle.GetComponent<Car>().FitnessCost);
         if (Money >= cost)
         {
@@ -588,7 +588,7 @@ public class VehicleManager : MonoBehaviour
     public void HungerFill()
     {
         // Same rule as MaintenanceFill: Hunger 10 with HungerCost 30 costs round(0.1 * 30) = 3.
-        float result = Hunger * 1 / 100;
+        float result = Hunger / 100;
         int cost = Mathf.RoundToInt(result * CurrentVehicle.GetComponent<Car>().HungerCost);
         if (Money >= cost)
         {
@@ -601,7 +601,7 @@ public class VehicleManager : MonoBehaviour
     public void FuelFill()
     {
         // Same rule as MaintenanceFill: Fuel 30 with FuelCost 50 costs round(0.3 * 50) = 15.
-        float result = Fuel * 1 / 100;
+        float result = Fuel / 100;
         int cost = Mathf.RoundToInt(result * CurrentVehicle.GetComponent<Car>().FuelCost);
         if (Money >= cost)
         {
